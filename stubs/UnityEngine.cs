@@ -29,7 +29,7 @@ namespace UnityEngine
             return copy;
         }
 
-        internal static void CopyFields(object from, object to, Dictionary<object, object> copies)
+        static void CopyFields(object from, object to, Dictionary<object, object> copies)
         {
             for (Type type = from.GetType(); type != null; type = type.BaseType)
             {
