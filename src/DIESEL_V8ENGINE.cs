@@ -112,8 +112,17 @@ namespace DIESEL_V8ENGINE
 
             public void Start()
             {
-                // These collider and cap changes run before the coin flip, so they apply to every
-                // engine with the component, converted or not.
+                // Example: idInSave 40 and seed 3 give seed 40 - 21 = 19.
+                rand = new System.Random(gameObject.GetComponent<tosaveitemscript>().idInSave - mainscript.M.seed * 7);
+                // Next(0, 2) yields 0 or 1, so about half of the engines stay stock and leave
+                // here.
+                if (rand.Next(0, 2) != 1)
+                {
+                    return;
+                }
+
+                // These collider and cap changes run after the coin flip, so stock engines keep
+                // their own.
                 Transform collider = transform.Find("Collider");
                 for (int i = 0; i < collider.childCount; i++)
                 {
@@ -123,15 +132,6 @@ namespace DIESEL_V8ENGINE
                 collider.localScale = new Vector3(0.6f, 1f, 0.7f);
 
                 transform.Find("TMove/Cap1").gameObject.SetActive(false);
-
-                // Example: idInSave 40 and seed 3 give seed 40 - 21 = 19.
-                rand = new System.Random(gameObject.GetComponent<tosaveitemscript>().idInSave - mainscript.M.seed * 7);
-                // Next(0, 2) yields 0 or 1, so about half of the engines stay stock and leave
-                // here.
-                if (rand.Next(0, 2) != 1)
-                {
-                    return;
-                }
 
                 engine = gameObject.GetComponent<enginescript>();
 
@@ -253,7 +253,7 @@ namespace DIESEL_V8ENGINE
                     new Keyframe(1000f, 170f),
                     new Keyframe(1100f, 180f),
                     new Keyframe(1150f, 190f),
-                    new Keyframe(1100f, 200f),
+                    new Keyframe(1175f, 200f),
                     new Keyframe(1200f, 205f),
                     new Keyframe(1300f, 225f),
                     new Keyframe(1400f, 250f),

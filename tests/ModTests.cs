@@ -92,9 +92,9 @@ public class ModTests
         {
             Transform t = v8.transform;
             enginescript e = v8.GetComponent<enginescript>();
-            Assert.False(t.Find("Collider/Block").gameObject.activeSelf);
-            Assert.Equal(new Vector3(0.6f, 1f, 0.7f), t.Find("Collider").localScale);
-            Assert.False(t.Find("TMove/Cap1").gameObject.activeSelf);
+            Assert.Equal(v8.model == null, t.Find("Collider/Block").gameObject.activeSelf);
+            Assert.Equal(v8.model == null ? new Vector3(1f, 1f, 1f) : new Vector3(0.6f, 1f, 0.7f), t.Find("Collider").localScale);
+            Assert.Equal(v8.model == null, t.Find("TMove/Cap1").gameObject.activeSelf);
             if (v8.model == null)
             {
                 Assert.All(e.GetComponentsInChildren<MeshRenderer>(), r => Assert.True(r.enabled));
