@@ -365,7 +365,7 @@ namespace DIESEL_V8ENGINE
                 // for the curve to change.
                 engine.torqueCurve.keys = keys;
                 // Rounds to whole liters, so 13.9 becomes 14.
-                engine.T.F.maxC = Mathf.RoundToInt(displacement * 1f) * 1f;
+                engine.T.F.maxC = Mathf.RoundToInt(displacement);
                 engine.SMinAlapRpm = 800f;
                 engine.SMaxAlapRpm = 1400f;
                 engine.SMinMotorRpm = 650f;
