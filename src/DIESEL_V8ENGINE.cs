@@ -333,7 +333,7 @@ namespace DIESEL_V8ENGINE
 
                 // InverseLerp maps 5.9..14 to 0..1. Example: 10.0 L gives 0.506 and a scale of
                 // about 2.00.
-                model.transform.localScale = new Vector3(1, 1, 1) * Mathf.Lerp(1.9f, 2.1f, Mathf.InverseLerp(5.9f, 14, displacement));
+                model.transform.localScale = Vector3.one * Mathf.Lerp(1.9f, 2.1f, Mathf.InverseLerp(5.9f, 14, displacement));
                 // Example: 10.0 gives the label 10.0L IC V8.
                 string Text = displacement.ToString("F1") + "L IC V8";
 

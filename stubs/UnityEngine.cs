@@ -157,7 +157,7 @@ namespace UnityEngine
     {
         readonly List<Transform> children = new List<Transform>();
         public Vector3 localPosition;
-        public Vector3 localScale = new Vector3(1f, 1f, 1f);
+        public Vector3 localScale = Vector3.one;
         public Vector3 localEulerAngles;
 
         public Transform parent { get; private set; }
@@ -228,6 +228,7 @@ namespace UnityEngine
         }
 
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
+        public static Vector3 one => new Vector3(1f, 1f, 1f);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);

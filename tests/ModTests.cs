@@ -93,7 +93,7 @@ public class ModTests
             Transform t = v8.transform;
             enginescript e = v8.GetComponent<enginescript>();
             Assert.Equal(v8.model == null, t.Find("Collider/Block").gameObject.activeSelf);
-            Assert.Equal(v8.model == null ? new Vector3(1f, 1f, 1f) : new Vector3(0.6f, 1f, 0.7f), t.Find("Collider").localScale);
+            Assert.Equal(v8.model == null ? Vector3.one : new Vector3(0.6f, 1f, 0.7f), t.Find("Collider").localScale);
             Assert.Equal(v8.model == null, t.Find("TMove/Cap1").gameObject.activeSelf);
             if (v8.model == null)
             {
