@@ -335,7 +335,7 @@ namespace DIESEL_V8ENGINE
                 // about 2.00.
                 model.transform.localScale = Vector3.one * Mathf.Lerp(1.9f, 2.1f, Mathf.InverseLerp(5.9f, 14, displacement));
                 // Example: 10.0 gives the label 10.0L IC V8.
-                string Text = displacement.ToString("F1") + "L IC V8";
+                string label = displacement.ToString("F1") + "L IC V8";
 
                 UnityEngine.UI.Text[] texts = model.GetComponentsInChildren<UnityEngine.UI.Text>();
                 foreach (UnityEngine.UI.Text t in texts)
@@ -343,7 +343,7 @@ namespace DIESEL_V8ENGINE
                     // Every label takes the font material of a text in the
                     // itemdatabase.d.btelefonfulke prefab.
                     t.material = itemdatabase.d.btelefonfulke.GetComponentInChildren<UnityEngine.UI.Text>().material;
-                    t.text = Text;
+                    t.text = label;
                 }
 
                 foreach (mainscript.fluid fluid in engine.FuelConsumption.fluids)
